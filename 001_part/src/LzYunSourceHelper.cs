@@ -15,6 +15,7 @@ public class LzYunSourceHelper
         private Dictionary<string, string> Dic_Name_ShareUrl = new Dictionary<string, string> { };
         internal Dictionary<string, string> Dic_Name_RealUrl = new Dictionary<string, string>();
         internal bool IsEnable { get; set; }
+        internal string Host { get; set; } = "https://www.lanzoux.com";
 
         internal LzYunSourceHelper(string _folderShareUrl)
         {
@@ -71,7 +72,7 @@ public class LzYunSourceHelper
                     }
                     );
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");//设置为表单类型
-                    string downfile3RequestUrl = "https://www.lanzoux.com/filemoreajax.php";
+                    string downfile3RequestUrl = $"{this.Host}/filemoreajax.php";
 
                     HttpResponseMessage responseMessage = await httpClient.PostAsync(downfile3RequestUrl, content);
 
@@ -87,13 +88,13 @@ public class LzYunSourceHelper
                                 // The key is the full file name, and the value is a share link
                                 // built from the file id. If a name repeats, the first entry is
                                 // kept.
-                                this.Dic_Name_ShareUrl.Add(item.name_all, $"https://www.lanzoux.com/{item.id}");
+                                this.Dic_Name_ShareUrl.Add(item.name_all, $"{this.Host}/{item.id}");
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 // Only the duplicate-key failure is skipped. Any other failure
                                 // escapes to the outer catch, so IsEnable is not set.
-                                if (ex.Message.Contains("相同键"))
+                                if (this.Dic_Name_ShareUrl.ContainsKey(item.name_all))
                                 {
                                     continue;
                                 }
@@ -189,12 +190,12 @@ public class LzYunSourceHelper
 
                 // The frame's src is a path on the host, so it is prefixed below.
                 string src = Regex.Match(result, @"src=""(?<src>.*?)""\s*frameborder=").Groups["src"].Value;
-                src = $"https://www.lanzoux.com{src}";
+                src = $"{this.Host}{src}";
 
                 result = await httpClient.GetStringAsync(src);
                 string ajaxdata = Regex.Match(result, @"ajaxdata\s*=\s*'(?<ajaxdata>.*?)';").Groups["ajaxdata"].Value;
 
-                fileShareUrl = "https://www.lanzoux.com/ajaxm.php";
+                fileShareUrl = $"{this.Host}/ajaxm.php";
                 // The Referer is set to the frame page before the post. The header stays on this
                 // client for the later request too.
                 httpClient.DefaultRequestHeaders.Add("Referer", src);
