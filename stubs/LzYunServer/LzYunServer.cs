@@ -73,8 +73,8 @@ public class LzYunServer
                 { "lx", "2" }, { "fid", fid }, { "uid", NewToken() }, { "pg", "1" },
                 { "rep", "0" }, { "t", NewToken() }, { "k", NewToken() }, { "up", "1" },
             };
-            text = $"<script>\nvar ib4 = '{form["t"]}';\nvar _h2 = '{form["k"]}';\n\t\tpgs =1;\n" +
-                $"data : {{ 'lx':2, 'fid':{fid}, 'uid':'{form["uid"]}', 'pg':pgs, 'rep':'0', 't':ib4, 'k':_h2, 'up':1, }},\n</script>";
+            text = $"<script>\nvar ib4 = '{form["t"]}';\nvar _h2 = '{form["k"]}';\n\t\tpgs ={form["pg"]};\n" +
+                $"data : {{ 'lx':{form["lx"]}, 'fid':{form["fid"]}, 'uid':'{form["uid"]}', 'pg':pgs, 'rep':'{form["rep"]}', 't':ib4, 'k':_h2, 'up':{form["up"]}, }},\n</script>";
         }
         else if (path == "/filemoreajax.php")
         {
