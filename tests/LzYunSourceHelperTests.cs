@@ -56,6 +56,17 @@ public class LzYunSourceHelperTests : IDisposable
     }
 
     [Fact]
+    public async Task ResolvingReturnsWhenLookupsFail()
+    {
+        var helper = new LzYunSourceHelper(server.FolderUrl) { Host = "http://127.0.0.1:18090" };
+        await helper.Build_Dic_Name_ShareUrl();
+        server.Stop();
+        var resolving = Task.Run(() => helper.Build_Dic_Name_RealUrl());
+        Assert.Same(resolving, await Task.WhenAny(resolving, Task.Delay(30000)));
+        Assert.Empty(helper.Dic_Name_RealUrl);
+    }
+
+    [Fact]
     public void WrongFolderLinkLeavesHelperDisabledAndResolvesNothing()
     {
         var helper = Run(server.FolderUrl + "0", null);

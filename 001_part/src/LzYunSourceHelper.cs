@@ -127,34 +127,44 @@ public class LzYunSourceHelper
                 // Number of entries to wait for. With fileNames null, every listed file counts.
                 // Requested names that are not in the listing are not counted.
                 int expectedCount = this.Dic_Name_ShareUrl.Keys.Count(key => fileNames == null || fileNames.Contains(key));
+                int failedCount = 0;
                 // Up to 8 items are started at once. Each async lambda runs only until its first
                 // await before Parallel.ForEach moves on.
                 Parallel.ForEach(this.Dic_Name_ShareUrl, new ParallelOptions { MaxDegreeOfParallelism = 8 }, async (item) =>
                 {
-                    if (fileNames == null)
+                    try
                     {
-                        string url = await this.GetFileRealUrlAsync(this.Dic_Name_ShareUrl[item.Key]);
-                        // Lambdas finish on different threads, so additions to the shared
-                        // dictionary are serialized.
-                        lock (this.Dic_Name_RealUrl)
+                        if (fileNames == null)
                         {
-                            this.Dic_Name_RealUrl.Add(item.Key, url);
+                            string url = await this.GetFileRealUrlAsync(this.Dic_Name_ShareUrl[item.Key]);
+                            // Lambdas finish on different threads, so additions to the shared
+                            // dictionary are serialized.
+                            lock (this.Dic_Name_RealUrl)
+                            {
+                                this.Dic_Name_RealUrl.Add(item.Key, url);
+                            }
+                            Console.WriteLine($"{item.Key}:\n{url}\n");
                         }
-                        Console.WriteLine($"{item.Key}:\n{url}\n");
+                        else if (fileNames.Contains(item.Key))
+                        {
+                            string url = await this.GetFileRealUrlAsync(this.Dic_Name_ShareUrl[item.Key]);
+                            lock (this.Dic_Name_RealUrl)
+                            {
+                                this.Dic_Name_RealUrl.Add(item.Key, url);
+                            }
+                            Console.WriteLine($"{item.Key}:\n{url}\n");
+                        }
                     }
-                    else if (fileNames.Contains(item.Key))
+                    catch (Exception)
                     {
-                        string url = await this.GetFileRealUrlAsync(this.Dic_Name_ShareUrl[item.Key]);
-                        lock (this.Dic_Name_RealUrl)
-                        {
-                            this.Dic_Name_RealUrl.Add(item.Key, url);
-                        }
-                        Console.WriteLine($"{item.Key}:\n{url}\n");
+                        // A failed lookup is counted, so the wait below still ends; its name gets
+                        // no link.
+                        System.Threading.Interlocked.Increment(ref failedCount);
                     }
                 });
                 // Parallel.ForEach does not await the async lambdas, so it returns early. This
-                // loop polls once a second until every expected name has its link.
-                while (this.Dic_Name_RealUrl.Count != expectedCount)
+                // loop polls once a second until every expected name has its link or has failed.
+                while (this.Dic_Name_RealUrl.Count + failedCount != expectedCount)
                 {
                     System.Threading.Thread.Sleep(1000);
                 }
@@ -186,7 +196,7 @@ public class LzYunSourceHelper
 
                 // Markup inside HTML comments is removed first, so a commented-out frame cannot
                 // match.
-                result = Regex.Replace(result, "<!--.*?-->", "");
+                result = Regex.Replace(result, "<!--.*?-->", "", RegexOptions.Singleline);
 
                 // The frame's src is a path on the host, so it is prefixed below.
                 string src = Regex.Match(result, @"src=""(?<src>.*?)""\s*frameborder=").Groups["src"].Value;
