@@ -60,6 +60,7 @@ public class LzYunSourceHelperTests : IDisposable
     {
         var helper = new LzYunSourceHelper(server.FolderUrl) { Host = "http://127.0.0.1:18090" };
         await helper.Build_Dic_Name_ShareUrl();
+        Assert.True(helper.IsEnable);
         server.Stop();
         var resolving = Task.Run(() => helper.Build_Dic_Name_RealUrl());
         Assert.Same(resolving, await Task.WhenAny(resolving, Task.Delay(30000)));
