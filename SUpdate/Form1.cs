@@ -17,16 +17,15 @@ namespace SUpdate
         private void Form1_Load(object sender, EventArgs e)
         {
             //读取配置
-            var config = System.IO.Path.Combine(Environment.CurrentDirectory, "Config.json");
-            var c = JsonConvert.DeserializeObject<Config>(System.IO.File.ReadAllText(config));
+            var configPath = System.IO.Path.Combine(Environment.CurrentDirectory, "Config.json");
+            var config = JsonConvert.DeserializeObject<Config>(System.IO.File.ReadAllText(configPath));
             //检查更新
-            Updater.CheckUpdateSimple(c.ServerUrl, "update_c.xml");
+            Updater.CheckUpdateSimple(config.ServerUrl, "update_c.xml");
             EventHandler handler = (sender1, evt1) =>
             {
                 //调起阳光之家
-                var sunHousePath = System.IO.Path.Combine(Environment.CurrentDirectory, c.SunHousePath);
-                var arg = "";
-                Call(sunHousePath,arg);
+                var sunHousePath = System.IO.Path.Combine(Environment.CurrentDirectory, config.SunHousePath);
+                Call(sunHousePath, "");
                 Close();
             };
             Updater.Instance.UpdateFinished += handler;
@@ -36,11 +35,9 @@ namespace SUpdate
         {
             try
             {
-                string name = fileName;//程序名
-                string ar = arg;//参数
                 ProcessStartInfo info = new ProcessStartInfo();
-                info.FileName = name;
-                info.Arguments = ar;
+                info.FileName = fileName;//程序名
+                info.Arguments = arg;//参数
                 info.WindowStyle = ProcessWindowStyle.Normal;
                 Process.Start(info);
             }
