@@ -72,9 +72,9 @@ public class LzYunSourceHelper
                     }
                     );
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");//设置为表单类型
-                    string downfile3RequestUrl = $"{this.Host}/filemoreajax.php";
+                    string fileListRequestUrl = $"{this.Host}/filemoreajax.php";
 
-                    HttpResponseMessage responseMessage = await httpClient.PostAsync(downfile3RequestUrl, content);
+                    HttpResponseMessage responseMessage = await httpClient.PostAsync(fileListRequestUrl, content);
 
                     string strResult = await responseMessage.Content.ReadAsStringAsync();
 
